@@ -30,7 +30,7 @@ public class LoadPython : MonoBehaviour
         //设定程序名
         p.StartInfo.FileName = "python.exe";
         //加载Python程序文件路径
-        String path = "\"C:\\Users\\devuser\\source\\Unity3D\\Easy VideoPlayer\\Assets\\Resources\\" + sArgName + "\"";
+        String path = "\"" + Application.dataPath + "/Resources/" + sArgName + "\"";
         //设定程式执行参数
         foreach (string s in teps)
             path += " " + s;
