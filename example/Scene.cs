@@ -152,10 +152,13 @@ public class Scene
     {
         Button button = GameObject.Find(name)?.GetComponent<Button>();
         if (button == null)
+        {
             Debug.Log("no button on the screen: " + name);
+            return;
+        }
         try
         {
-            button?.onClick.Invoke();
+            button.onClick.Invoke();
         }
         catch (Exception e)
         {

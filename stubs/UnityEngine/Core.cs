@@ -39,7 +39,6 @@ namespace UnityEngine
 
         public Transform transform => (Transform)components[0];
         public GameObject gameObject => this;
-        public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public void SetActive(bool value) => active = value;
 
@@ -72,7 +71,7 @@ namespace UnityEngine
         }
 
         /// <summary>This object and all below it.</summary>
-        public IEnumerable<GameObject> Tree()
+        internal IEnumerable<GameObject> Tree()
         {
             yield return this;
             foreach (Transform child in transform.children.ToArray())

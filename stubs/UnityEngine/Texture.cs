@@ -66,7 +66,7 @@ namespace UnityEngine
 
         public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
 
-        public Color GetPixel(int x, int y) => pixels[Math.Min(Math.Max(y, 0), height - 1) * width + Math.Min(Math.Max(x, 0), width - 1)];
+        Color GetPixel(int x, int y) => pixels[Math.Min(Math.Max(y, 0), height - 1) * width + Math.Min(Math.Max(x, 0), width - 1)];
 
         /// <summary>Bilinear lookup at normalised coordinates, pixel centres at half steps.</summary>
         public Color GetPixelBilinear(float u, float v)
