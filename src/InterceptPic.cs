@@ -61,7 +61,9 @@ public class InterceptPic : MonoBehaviour
         }
         catch (System.Exception ex)
         {
-           ex.ToString();
+            // A failed capture is logged and leaves the first-person view on.
+            Debug.Log(ex);
+            ShowFirstPersonView();
         }
 
     }
@@ -111,6 +113,7 @@ public class InterceptPic : MonoBehaviour
         scaledTexture.Apply();
 
         byte[] pngBytes = scaledTexture.EncodeToJPG();
+        Destroy(scaledTexture);
         System.IO.File.WriteAllBytes(savePath, pngBytes);
     }
 

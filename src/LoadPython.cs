@@ -34,8 +34,9 @@ public class LoadPython : MonoBehaviour
         //设定程式执行参数
         foreach (string s in teps)
             path += " " + s;
-        // The script path goes first, then the numeric arguments, and the args string last.
-        path = path + " " + args;
+        // The args string (the interpreter's own options) goes before the script path, the numeric
+        // arguments after it.
+        path = args + " " + path;
         p.StartInfo.UseShellExecute = false;
         p.StartInfo.Arguments = path;
         p.StartInfo.RedirectStandardOutput = true;
@@ -43,13 +44,14 @@ public class LoadPython : MonoBehaviour
         p.StartInfo.RedirectStandardError = true;//重定向标准错误输出
         p.StartInfo.CreateNoWindow = true;//不显示程序窗口
         p.Start();
-        // The handler is attached after reading begins, so lines that arrive before it is attached
-        // may be missed.
-        p.BeginOutputReadLine();
         p.OutputDataReceived += new DataReceivedEventHandler(Out_RecvData);
+        p.BeginOutputReadLine();
+        // Standard error is read too, so a script that writes much to it can't fill the pipe and stall.
+        p.BeginErrorReadLine();
         Console.ReadLine();
-        // This blocks the calling thread (here Start) until the script exits.
-        p.WaitForExit();//等待程序执行完退出进程
+        // The wait runs off the calling thread, so Start returns at once; the process is released
+        // when it exits.
+        System.Threading.ThreadPool.QueueUserWorkItem(_ => { p.WaitForExit(); p.Close(); });//等待程序执行完退出进程
 
     }
     /// <summary>

@@ -295,6 +295,9 @@ public class MeasureControl : MonoBehaviour
                     }
                     DestroyImmediate(user_Action.annotation_List[index].tims);
                     user_Action.annotation_List.RemoveAt(index);
+                    // A box still waiting for confirmation is the newest one: undoing it ends the wait.
+                    if (confirm_Button.colors == Color_green)
+                        annotation_Button.colors = confirm_Button.colors = Color_org;
                 }
                 break;
             case 'D':
@@ -306,6 +309,8 @@ public class MeasureControl : MonoBehaviour
                     DestroyImmediate(user_Action.measure_List[index].label_Distance);
                     DestroyImmediate(user_Action.measure_List[index].tims);
                     user_Action.measure_List.RemoveAt(index);
+                    // A distance with only its start point is the newest one: the next click starts anew.
+                    press_count = 0;
                 }
                 break;
             default:
@@ -391,7 +396,7 @@ public class bounding_Box
     /// <summary>
     /// 四个框，0,1分别为上下的水平框，2,3分别为左右的垂直框
     /// </summary>
-    public List<GameObject> Frames = new List<GameObject>() { new GameObject(), new GameObject(), new GameObject(), new GameObject() };
+    public List<GameObject> Frames;
     /// <summary>
     /// label的button
     /// </summary>
@@ -428,9 +433,9 @@ public class bounding_Box
 /// </summary>
 public class distance
 {
-    public GameObject tims = new GameObject();
-    public GameObject start_point = new GameObject();
-    public GameObject end_point = new GameObject();
+    public GameObject tims;
+    public GameObject start_point;
+    public GameObject end_point;
     public GameObject line;
     public GameObject label_Distance;
     public string last_Distance = "$";

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -101,6 +102,7 @@ public class user_action
         };
         p.Start();
         p.BeginOutputReadLine();
+        ThreadPool.QueueUserWorkItem(_ => { p.WaitForExit(); p.Close(); });
     }
 
     /// <summary>Shows obj at the canvas point, sized when a width is given.</summary>

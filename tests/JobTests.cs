@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using StbImageSharp;
 using UnityEngine;
 using Xunit;
@@ -69,6 +71,12 @@ public class JobTests
         Assert.True(image.Data[image.Data.Length - 2] > 200);
         Assert.StartsWith("view: measure\nimage: 640x480", scene.Show());
         Assert.True(scene.measure.overheadCamera.enabled && !scene.measure.firstPersonCamera.enabled);
+
+        // A capture that fails (here the measure canvas is missing) is logged and leaves the first-person view.
+        scene.Run("click Exit");
+        scene.measure.gameObject.name = "Other_Canvas";
+        Assert.Contains("NullReferenceException", Logged(() => scene.Run("click Capture"), out _));
+        Assert.Equal("view: first-person\nCapture/Text: Capture", scene.Show());
     }
 
     [Fact]
@@ -109,6 +117,15 @@ public class JobTests
         Assert.Equal(new[] { 0, 0, 1, 4 }, new[] { Active("Distance"), Active("Sight"), Active("Box"), Active("Line") });
         scene.Run("click Clear");
         Assert.Equal(new[] { 0, 0, 0 }, new[] { Active("Box"), Active("Line"), Active("Label_bound") });
+
+        // Undoing a distance with one point, or a box before its confirmation, lets both start anew.
+        foreach (string command in new[] { "click Measure", "press 400 700", "release 400 700", "click Undo" })
+            scene.Run(command);
+        Distance(scene);
+        foreach (string command in new[] { "click Annotation", "press 400 700", "release 600 500", "click Undo" })
+            scene.Run(command);
+        Box(scene, "car");
+        Assert.Equal(new[] { 1, 1, 2 }, new[] { Active("Box"), Active("Distance"), Active("Sight") });
     }
 
     [Fact]
@@ -140,22 +157,36 @@ public class JobTests
     [Fact]
     public void LoadPythonLogsTheScriptsAnswer()
     {
+        Thread.Sleep(500); // lets an earlier scene's script log its answer first
+        Scene scene = new Scene(Root + "example/video.png");
+        string early, log = Logged(() => typeof(LoadPython).GetMethod("Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(GameObject.Find("Python").GetComponent<LoadPython>(), null), out early);
+        // Start does not wait for the script.
+        Assert.Equal("", early);
+        Assert.Equal("3.758", log.Trim());
+    }
+
+    /// <summary>What is logged while the action runs, and until something is or a few seconds pass.</summary>
+    static string Logged(Action action, out string atReturn)
+    {
         TextWriter console = Console.Out;
         StringWriter log = new StringWriter();
         Console.SetOut(log);
         try
         {
-            Start();
+            action();
+            atReturn = log.ToString();
+            for (int i = 0; i < 500 && log.ToString() == ""; i++)
+                Thread.Sleep(10);
+            return log.ToString();
         }
         finally
         {
             Console.SetOut(console);
         }
-        Assert.Equal("3.758", log.ToString().Trim());
     }
 
     [Theory]
-    [InlineData("240 203 193 408 508 -u", "3.758")]
+    [InlineData("240 203 193 408 508", "3.758")]
     [InlineData("240 203 193 408 508 Inch", "148.0")]
     [InlineData("1 0 0 480 0 Meter", "Error: point outside the 640x480 frame")]
     [InlineData("1 0 0", "Error: usage Measurement.py FrameID row1 col1 row2 col2 [option]")]

@@ -20,6 +20,7 @@ namespace UnityEngine
         }
 
         public static void DestroyImmediate(Object obj) => (obj as GameObject)?.Remove();
+        public static void Destroy(Object obj) => DestroyImmediate(obj);
     }
 
     public class GameObject : Object
