@@ -112,9 +112,9 @@ public class InterceptPic : MonoBehaviour
 
         scaledTexture.Apply();
 
-        byte[] pngBytes = scaledTexture.EncodeToJPG();
+        byte[] jpgBytes = scaledTexture.EncodeToJPG();
         Destroy(scaledTexture);
-        System.IO.File.WriteAllBytes(savePath, pngBytes);
+        System.IO.File.WriteAllBytes(savePath, jpgBytes);
     }
 
 

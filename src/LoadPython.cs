@@ -24,7 +24,7 @@ public class LoadPython : MonoBehaviour
     /// </summary>
     /// <param name="sArgName">脚本路径</param>
     /// <param name="args">执行参数</param>
-    private void RunPythonScript(string sArgName, string args = "", params string[] teps)
+    private void RunPythonScript(string sArgName, string args = "", params string[] script_Args)
     {
         Process p = new Process();
         //设定程序名
@@ -32,7 +32,7 @@ public class LoadPython : MonoBehaviour
         //加载Python程序文件路径
         String path = "\"" + Application.dataPath + "/Resources/" + sArgName + "\"";
         //设定程式执行参数
-        foreach (string s in teps)
+        foreach (string s in script_Args)
             path += " " + s;
         // The args string (the interpreter's own options) goes before the script path, the numeric
         // arguments after it.

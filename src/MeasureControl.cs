@@ -31,7 +31,7 @@ public class MeasureControl : MonoBehaviour
     public GameObject overheadCanvas;
     public InputField Input_Block;
 
-    private float _L = 27.0f;
+    private float pixels_Per_Unit = 27.0f;
     private user_action user_Action = new user_action();
     private int FrameID = 0;
 
@@ -68,17 +68,17 @@ public class MeasureControl : MonoBehaviour
         confirm_Button.onClick.AddListener(Add_Information);
 
         // Screen-pixel origin of the scroll view's lower-left corner, found by scaling its world
-        // position by _L and shifting from a screen-centred origin to the bottom-left. This is
-        // computed once, so later resizes or moves are not reflected.
-        Scroll_x = ScrollView.transform.position.x * _L - ScrollView.GetComponent<RectTransform>().rect.width / 2 + Screen.width / 2f;
-        Scroll_y = ScrollView.transform.position.y * _L - ScrollView.GetComponent<RectTransform>().rect.height / 2 + Screen.height / 2f;
+        // position by pixels_Per_Unit and shifting from a screen-centred origin to the bottom-left.
+        // This is computed once, so later resizes or moves are not reflected.
+        Scroll_x = ScrollView.transform.position.x * pixels_Per_Unit - ScrollView.GetComponent<RectTransform>().rect.width / 2 + Screen.width / 2f;
+        Scroll_y = ScrollView.transform.position.y * pixels_Per_Unit - ScrollView.GetComponent<RectTransform>().rect.height / 2 + Screen.height / 2f;
         // The image is assumed to be centred inside the scroll view; its lower-left corner is the
         // scroll corner plus half the size difference.
         Image_x = Scroll_x + (ScrollView.GetComponent<RectTransform>().rect.width - img.GetComponent<RectTransform>().rect.width) / 2;
         Image_y = Scroll_y + (ScrollView.GetComponent<RectTransform>().rect.height - img.GetComponent<RectTransform>().rect.height) / 2;
-        org_x = img.transform.position.x * _L;
-        org_y = img.transform.position.y * _L;
-        Canvas_z = ScrollView.transform.position.z * _L;
+        org_x = img.transform.position.x * pixels_Per_Unit;
+        org_y = img.transform.position.y * pixels_Per_Unit;
+        Canvas_z = ScrollView.transform.position.z * pixels_Per_Unit;
 
         // Both blocks start as the button's own colours. The buttons' states are then told apart
         // by comparing against these two values.
@@ -119,7 +119,7 @@ public class MeasureControl : MonoBehaviour
                             // confirm as pending (green).
                             if (Input.GetMouseButton(1) && press_mouse)
                             {
-                                user_Action.update_bounding_Box(new Vector3(pos_C.x, pos_C.y, Canvas_z), pos_U, _L);
+                                user_Action.update_bounding_Box(new Vector3(pos_C.x, pos_C.y, Canvas_z), pos_U, pixels_Per_Unit);
                             }
                             else if (Input.GetMouseButtonDown(1))
                             {
@@ -128,7 +128,7 @@ public class MeasureControl : MonoBehaviour
                                 {
                                     Frame.Add(Instantiate<GameObject>(image_L.gameObject, LineParent));
                                 }
-                                user_Action.insert_bounding_Box(new Vector3(pos_C.x, pos_C.y, Canvas_z), pos_U, Instantiate<GameObject>(Label_bound.gameObject, LineParent), Frame, _L);
+                                user_Action.insert_bounding_Box(new Vector3(pos_C.x, pos_C.y, Canvas_z), pos_U, Instantiate<GameObject>(Label_bound.gameObject, LineParent), Frame, pixels_Per_Unit);
                                 press_mouse = true;
                             }
                             else if (Input.GetMouseButtonUp(1) && press_mouse)
@@ -163,14 +163,14 @@ public class MeasureControl : MonoBehaviour
                                 // second release completes the distance and leaves measure mode.
                                 if (press_count <= 0)
                                 {
-                                    user_Action.insert_distance(new Vector3(pos_C.x, pos_C.y, Canvas_z), pos_U, Instantiate<GameObject>(sight.gameObject, LineParent), _L);
+                                    user_Action.insert_distance(new Vector3(pos_C.x, pos_C.y, Canvas_z), pos_U, Instantiate<GameObject>(sight.gameObject, LineParent), pixels_Per_Unit);
                                     press_count++;
                                     
                                 }
                                 else if (press_count == 1)
                                 {
 
-                                    user_Action.settle_distance(new Vector3(pos_C.x, pos_C.y, Canvas_z), pos_U, Instantiate<GameObject>(sight.gameObject, LineParent), Instantiate<GameObject>(image_L.gameObject, LineParent), Instantiate<GameObject>(Label_sight.gameObject, LineParent), _L, Instantiate<GameObject>(distance_Button.gameObject, distance_Scroll), FrameID, metric.transform.Find("Label").GetComponent<Text>().text);
+                                    user_Action.settle_distance(new Vector3(pos_C.x, pos_C.y, Canvas_z), pos_U, Instantiate<GameObject>(sight.gameObject, LineParent), Instantiate<GameObject>(image_L.gameObject, LineParent), Instantiate<GameObject>(Label_sight.gameObject, LineParent), pixels_Per_Unit, Instantiate<GameObject>(distance_Button.gameObject, distance_Scroll), FrameID, metric.transform.Find("Label").GetComponent<Text>().text);
                                     press_count = 0;
                                     Measure_Start = false;
                                     measure_Button.colors = Color_org;
@@ -199,20 +199,20 @@ public class MeasureControl : MonoBehaviour
             // last_Distance has grown past its initial "$" one-character value.
             if (user_Action.measure_List[index].last == false && user_Action.measure_List[index].last_Distance.Length > 1)
             {
-                // The button text is split on '$' and tmps[1] is read as the unit, so the text
+                // The button text is split on '$' and text_Parts[1] is read as the unit, so the text
                 // must contain at least one '$' or the index fails.
-                string[] tmps = user_Action.measure_List[index].tims.GetComponent<Button>().transform.Find("Text").GetComponent<Text>().text.Split('$');
+                string[] text_Parts = user_Action.measure_List[index].list_Button.GetComponent<Button>().transform.Find("Text").GetComponent<Text>().text.Split('$');
                 // A five-character result is taken as a valid number (for example "1.234"); any
                 // other length is shown as an error with the raw text appended.
                 if (user_Action.measure_List[index].last_Distance.Length == 5)
                 {
-                    user_Action.measure_List[index].tims.GetComponent<Button>().transform.Find("Text").GetComponent<Text>().text = tmps[0] + user_Action.measure_List[index].last_Distance + " " + (tmps[1] == "Meter" ? "(m)" : "(in)");
+                    user_Action.measure_List[index].list_Button.GetComponent<Button>().transform.Find("Text").GetComponent<Text>().text = text_Parts[0] + user_Action.measure_List[index].last_Distance + " " + (text_Parts[1] == "Meter" ? "(m)" : "(in)");
                     user_Action.measure_List[index].label_Distance.GetComponent<Text>().text = user_Action.measure_List[index].last_Distance + " " + (metric.transform.Find("Label").GetComponent<Text>().text == "Meter" ? "(m)" : "(in)");
                 }
                 else
                 {
-                    user_Action.measure_List[index].tims.GetComponent<Button>().transform.Find("Text").GetComponent<Text>().text = tmps[0] + "0.000" + tmps[1];
-                    user_Action.measure_List[index].tims.GetComponent<Button>().transform.Find("Text").GetComponent<Text>().text += "\r\nError:" + user_Action.measure_List[index].last_Distance;
+                    user_Action.measure_List[index].list_Button.GetComponent<Button>().transform.Find("Text").GetComponent<Text>().text = text_Parts[0] + "0.000" + text_Parts[1];
+                    user_Action.measure_List[index].list_Button.GetComponent<Button>().transform.Find("Text").GetComponent<Text>().text += "\r\nError:" + user_Action.measure_List[index].last_Distance;
                     user_Action.measure_List[index].label_Distance.GetComponent<Text>().text = "Error";
                 }
                 user_Action.measure_List[index].last = true;
@@ -293,7 +293,7 @@ public class MeasureControl : MonoBehaviour
                     {
                         DestroyImmediate(user_Action.annotation_List[index].Frames[i]);
                     }
-                    DestroyImmediate(user_Action.annotation_List[index].tims);
+                    DestroyImmediate(user_Action.annotation_List[index].list_Button);
                     user_Action.annotation_List.RemoveAt(index);
                     // A box still waiting for confirmation is the newest one: undoing it ends the wait.
                     if (confirm_Button.colors == Color_green)
@@ -307,7 +307,7 @@ public class MeasureControl : MonoBehaviour
                     DestroyImmediate(user_Action.measure_List[index].end_point);
                     DestroyImmediate(user_Action.measure_List[index].line);
                     DestroyImmediate(user_Action.measure_List[index].label_Distance);
-                    DestroyImmediate(user_Action.measure_List[index].tims);
+                    DestroyImmediate(user_Action.measure_List[index].list_Button);
                     user_Action.measure_List.RemoveAt(index);
                     // A distance with only its start point is the newest one: the next click starts anew.
                     press_count = 0;
@@ -344,7 +344,7 @@ public class MeasureControl : MonoBehaviour
             System.IO.File.Create(Application.dataPath + "\\Output\\Measure.txt").Close();
             for (int i = 0; i < user_Action.measure_List.Count; i++)
             {
-                System.IO.File.AppendAllText(Application.dataPath + "\\Output\\Measure.txt", user_Action.measure_List[i].tims.GetComponent<Button>().transform.Find("Text").GetComponent<Text>().text + "\r\n");
+                System.IO.File.AppendAllText(Application.dataPath + "\\Output\\Measure.txt", user_Action.measure_List[i].list_Button.GetComponent<Button>().transform.Find("Text").GetComponent<Text>().text + "\r\n");
             }
         }
         if (user_Action.annotation_List.Count > 0)
@@ -354,7 +354,7 @@ public class MeasureControl : MonoBehaviour
             System.IO.File.Create(Application.dataPath + "\\Output\\Annotation.txt").Close();
             for (int i = 0; i < user_Action.annotation_List.Count; i++)
             {
-                System.IO.File.AppendAllText(Application.dataPath + "\\Output\\Annotation.txt", user_Action.annotation_List[i].tims.GetComponent<Button>().transform.Find("Text").GetComponent<Text>().text + "\r\n");
+                System.IO.File.AppendAllText(Application.dataPath + "\\Output\\Annotation.txt", user_Action.annotation_List[i].list_Button.GetComponent<Button>().transform.Find("Text").GetComponent<Text>().text + "\r\n");
             }
         }
 
@@ -400,7 +400,7 @@ public class bounding_Box
     /// <summary>
     /// label的button
     /// </summary>
-    public GameObject tims;
+    public GameObject list_Button;
     /// <summary>
     /// 框上方的标签
     /// </summary>
@@ -433,7 +433,7 @@ public class bounding_Box
 /// </summary>
 public class distance
 {
-    public GameObject tims;
+    public GameObject list_Button;
     public GameObject start_point;
     public GameObject end_point;
     public GameObject line;
