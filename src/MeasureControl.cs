@@ -113,7 +113,7 @@ public class MeasureControl : MonoBehaviour
                             // swapped to (row, column), with the row counted from the top. For a
                             // 480-high image, a click 30 px above its bottom and 150 px from its
                             // left gives (300, 100).
-                            pos_U = new Vector2((int)((img.GetComponent<RectTransform>().rect.height - (pos.y - Image_y)) / 1.5f), (int)((pos.x - Image_x) / 1.5f)); ;
+                            pos_U = new Vector2((int)((img.GetComponent<RectTransform>().rect.height - (pos.y - Image_y)) / 1.5f), (int)((pos.x - Image_x) / 1.5f));
                             // While the right button is held after a press has started a box, the
                             // box is resized each frame. Releasing it ends annotation and marks
                             // confirm as pending (green).
@@ -154,7 +154,7 @@ public class MeasureControl : MonoBehaviour
                     {
                         if (pos.y < Image_y + img.GetComponent<RectTransform>().rect.height)
                         {
-                            pos_U = new Vector2((int)((img.GetComponent<RectTransform>().rect.height - (pos.y - Image_y)) / 1.5f), (int)((pos.x - Image_x) / 1.5f)); ;
+                            pos_U = new Vector2((int)((img.GetComponent<RectTransform>().rect.height - (pos.y - Image_y)) / 1.5f), (int)((pos.x - Image_x) / 1.5f));
                             if (Input.GetMouseButtonUp(1))
                             {
                                    
@@ -233,7 +233,7 @@ public class MeasureControl : MonoBehaviour
         int w = 640, h = 480;
         Texture2D texture2D = new Texture2D(w, h);
         texture2D.LoadImage(buffer);
-        img.sprite = Sprite.Create(texture2D, new Rect(0f, 0f, 640f, 480f), new Vector2(0, 0));
+        img.sprite = Sprite.Create(texture2D, new Rect(0f, 0f, w, h), new Vector2(0, 0));
 
     }
     public void Annotation()
@@ -418,11 +418,11 @@ public class bounding_Box
     /// <summary>
     /// 点下鼠标右键的相对坐标
     /// </summary>
-    public Vector2 start_Coor = new Vector3();
+    public Vector2 start_Coor = new Vector2();
     /// <summary>
     /// 当前鼠标便宜距离的相对坐标
     /// </summary>
-    public Vector2 end_Coor = new Vector3();
+    public Vector2 end_Coor = new Vector2();
 
 
 }
@@ -439,8 +439,8 @@ public class distance
     public GameObject line;
     public GameObject label_Distance;
     public string last_Distance = "$";
-    public Vector2 start_Coor = new Vector3();
-    public Vector2 end_Coor = new Vector3();
+    public Vector2 start_Coor = new Vector2();
+    public Vector2 end_Coor = new Vector2();
     public bool last = false;
 
 }

@@ -10,7 +10,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>The jobs of shared/JOBS.md, through the scene as example/ builds it.</summary>
+/// <summary>What the program does, through the scene as example/ builds it.</summary>
 public class JobTests
 {
     static readonly string Root = AppDomain.CurrentDomain.BaseDirectory + "/../../../../";
